@@ -113,10 +113,13 @@ static class Program
         for (int i = 2; i + 1 < args.Length; i += 2)
         {
             var p = new Vector2(float.Parse(args[i]), float.Parse(args[i + 1]));
-            bool pending = controller.IsPending;
+            // The cursor reaches the point before the click, and the ghost shows whether it may land.
+            controller.UpdateGhostBlock(p);
+            bool pending = controller.IsPending, ghostBlocked = PlacementGhost.Instance.IsBlocked;
             List<string> committed = controller.HandleClick(p);
             pair.AddRange(committed);
-            Console.WriteLine($"click {p}: " + (committed.Count > 0 ? "committed " + string.Join(" ", committed) : pending ? "blocked" : "no turn pending"));
+            Console.WriteLine($"click {p}: " + (committed.Count > 0 ? "committed " + string.Join(" ", committed)
+                : pending ? "blocked" + (ghostBlocked ? " (the ghost showed it)" : "") : "no turn pending"));
         }
         if (controller.IsPending)
         {

@@ -15,7 +15,7 @@ namespace PageTurnEditor.Flow
         {
             var severed = new HashSet<string>();
             BankManager bank = BankManager.Instance;
-            string first = bank?.ChapterConfig.GetActive().FirstOrDefault()?.id;
+            string first = bank.ChapterConfig.GetActive().FirstOrDefault()?.id;
             if (first != null) Walk(bank, first, new List<string> { first }, severed);
             return severed;
         }
