@@ -26,7 +26,7 @@ namespace PageTurnEditor.Data
                     elementType = (ElementType)Enum.Parse(typeof(ElementType), row.type.Replace("_", ""), true),
                     position = new Vector2(row.position_x, row.position_y),
                     sheetId = row.sheet_id,
-                    outgoingConnections = (row.outgoing ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries).ToList(),
+                    outgoingConnections = row.OutgoingIds.ToList(),
                     pairedTurnId = row.paired_turn_id,
                     suspended = row.suspended,
                     writerX = row.writer_x,

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using PageTurnEditor.Data;
@@ -24,7 +23,7 @@ namespace PageTurnEditor.Export
             {
                 ElementPositionData pos = positions.Get(pending.Pop());
                 if (pos == null || !pos.active) continue;
-                var next = (pos.outgoing ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries).ToList();
+                var next = pos.OutgoingIds.ToList();
                 if (pos.type == "turn" && !string.IsNullOrEmpty(pos.paired_turn_id) && Element.TurnIdCompare(pos.id, pos.paired_turn_id) < 0)
                     next.Add(pos.paired_turn_id);
                 foreach (string nextId in next)

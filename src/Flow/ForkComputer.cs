@@ -1,4 +1,3 @@
-using System;
 using PageTurnEditor.Data.Banks;
 
 namespace PageTurnEditor.Flow
@@ -14,7 +13,7 @@ namespace PageTurnEditor.Flow
             BankManager bank = BankManager.Instance;
             ElementPositionData fork = bank.ElementPositions.Get(forkId);
             if (fork == null) return false;
-            foreach (string id in (fork.outgoing ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries))
+            foreach (string id in fork.OutgoingIds)
             {
                 ElementPositionData target = bank.ElementPositions.Get(id);
                 if (target == null || !target.active || target.type == null || !target.type.EndsWith("_case")) continue;

@@ -20,6 +20,9 @@ namespace PageTurnEditor.Data.Banks
         public float writer_x;
         public float? writer_y;
         public string branch_id;
+
+        /// <summary>The ids in the outgoing column's `;`-list.</summary>
+        public string[] OutgoingIds => (outgoing ?? "").Split(';', System.StringSplitOptions.RemoveEmptyEntries);
     }
 
     public class BeginningData : BankRow { public string chapter; }
