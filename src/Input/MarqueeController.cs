@@ -132,6 +132,8 @@ namespace PageTurnEditor.Input
         {
             if (visual != null)
             {
+                // The material was made for this quad in CreateVisual, so it goes with it.
+                Object.Destroy(visual.GetComponent<MeshRenderer>().material);
                 Object.Destroy(visual);
                 visual = null;
             }
