@@ -82,8 +82,8 @@ namespace PageTurnEditor.Tests
                 "MISSING_TRANSLATION ", "ORPHANED_ELEMENT orphan", "RISK_WEIGHT_ZERO rc1", "STRANDED_TURN turn_3",
                 "UNREACHABLE_BEGINNING b_lonely", "UNUSED_GLOBAL g_unused", "UNUSED_LANGUAGE_ENTRY t_unused"
             }, inChapter("ch1"));
-            // The clean chapter hears only of the project-wide checks.
-            Assert.Equal(new[] { "ORPHANED_ELEMENT orphan", "UNUSED_GLOBAL g_unused", "UNUSED_LANGUAGE_ENTRY t_unused" }, inChapter("ch2"));
+            // The project-wide checks report once, under the first chapter, so the clean chapter hears nothing.
+            Assert.Empty(inChapter("ch2"));
             Assert.Contains("MISSING_BEGINNING ", inChapter("ch3"));
             Assert.All(entries, e => Assert.Equal(e.code == "MISSING_GLOBAL_REFERENCE" || e.code == "MISSING_BEGINNING", e.isError));
         }

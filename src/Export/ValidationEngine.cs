@@ -48,12 +48,18 @@ namespace PageTurnEditor.Export
             // The first active chapter is the one that takes ownership of chapterless elements, so
             // chapter order from GetActive decides where those elements get reported.
             string firstChapterId = chapters.Count > 0 ? chapters[0].id : "";
+            // What any chapter reaches, for the project-wide check of unused globals.
+            HashSet<string> reachableAnywhere = new HashSet<string>();
+            // Each default-language bank is scanned for unused entries once, under the first
+            // chapter that reads it.
+            HashSet<string> scannedLanguages = new HashSet<string>();
 
             foreach (ChapterConfigData chapter in chapters)
             {
                 // Reachability is computed once per chapter and shared by every check below, so
                 // all of them agree on what the reader can get to.
                 HashSet<string> reachable = ExportReachability.ReachableInChapter(chapter.id);
+                reachableAnywhere.UnionWith(reachable);
 
                 CheckMissingBeginning(chapter.id, firstChapterId, report, bank);
                 CheckReachableAudio(chapter.id, firstChapterId, reachable, report, bank);
@@ -61,21 +67,18 @@ namespace PageTurnEditor.Export
                 CheckReachableGlobals(chapter.id, firstChapterId, reachable, report, bank);
                 CheckForksWithNoOptions(chapter.id, firstChapterId, reachable, report, bank);
                 if (multiChapter) CheckEocLinks(chapter.id, firstChapterId, reachable, report, bank);
-                // CheckOrphans and CheckUnusedGlobals ignore the chapter filter. With N chapters,
-                // each orphan and each unused global is reported N times, once under every chapter
-                // id.
-                CheckOrphans(chapter.id, report, bank);
+                // CheckOrphans ignores the chapter filter, so it runs once, under the first chapter.
+                if (chapter.id == firstChapterId) CheckOrphans(chapter.id, report, bank);
                 CheckStrandedTurns(chapter.id, firstChapterId, reachable, report, bank);
                 CheckUnreachableBeginnings(chapter.id, firstChapterId, report, bank);
-                // Globals are project-wide, but the reference set is built only from this
-                // chapter's reachable ids. A global that is used only in another chapter is
-                // therefore reported as unused in this one.
-                CheckUnusedGlobals(chapter.id, reachable, report, bank);
                 CheckMissingTranslations(chapter, report, bank);
                 CheckRiskWeightZero(chapter.id, firstChapterId, reachable, report, bank);
                 CheckLongDialogue(chapter, firstChapterId, reachable, report, bank);
-                CheckUnusedLanguageEntries(chapter, report, bank);
+                CheckUnusedLanguageEntries(chapter, scannedLanguages, report, bank);
             }
+            // Globals are project-wide: one is unused only when no chapter's reachable element
+            // refers to it, and it is reported once, under the first chapter.
+            if (chapters.Count > 0) CheckUnusedGlobals(firstChapterId, reachableAnywhere, report, bank);
 
             return report;
         }
@@ -148,11 +151,12 @@ namespace PageTurnEditor.Export
 
         static void CheckReachableTextIds(ChapterConfigData chapter, string firstChapterId, HashSet<string> reachable, ValidationReport report, BankManager bank)
         {
-            // If no default language is set, the first entry of the semicolon list is used; for
-            // example, "french;english" gives "french". The string is not trimmed or lower-cased
-            // here, unlike CheckMissingTranslations, so " French" would ask for a different bank.
+            // If no default language is set, the first non-empty entry of the semicolon list is
+            // used, else english; for example, "french;english" gives "french". The string is not
+            // trimmed or lower-cased here, unlike CheckMissingTranslations, so " French" would ask
+            // for a different bank.
             string defaultLang = string.IsNullOrEmpty(chapter.default_language)
-                ? (chapter.supported_languages ?? "english").Split(';').FirstOrDefault() ?? "english"
+                ? (chapter.supported_languages ?? "english").Split(';').FirstOrDefault(s => s != "") ?? "english"
                 : chapter.default_language;
             CSVBank<LanguageBankData> langBank = bank.GetLanguageBank(defaultLang);
             // If the default-language bank is missing, every text check for this chapter is
@@ -336,11 +340,11 @@ namespace PageTurnEditor.Export
             {
                 if (!string.IsNullOrEmpty(action.global)) referenced.Add(action.global);
                 foreach (ActionOperationData op in bank.ActionOperations.GetByParent(action.id))
-                    if (op.is_global && !string.IsNullOrEmpty(op.value)) referenced.Add(op.value);
+                    if (op.active && op.is_global && !string.IsNullOrEmpty(op.value)) referenced.Add(op.value);
             }
             foreach (EvaluateCaseData ec in bank.EvaluateCases.GetActive().Where(e => reachable.Contains(e.id)))
                 foreach (EvaluateConditionData cond in bank.EvaluateConditions.GetByParent(ec.id))
-                    if (!cond.key_event && !string.IsNullOrEmpty(cond.global)) referenced.Add(cond.global);
+                    if (cond.active && !cond.key_event && !string.IsNullOrEmpty(cond.global)) referenced.Add(cond.global);
             foreach (RiskCaseData rc in bank.RiskCases.GetActive().Where(e => reachable.Contains(e.id)))
             {
                 if (!string.IsNullOrEmpty(rc.mod)) referenced.Add(rc.mod);
@@ -432,7 +436,7 @@ namespace PageTurnEditor.Export
             // 201-character line is reported, while a 200-character line is not.
             const int CHAR_THRESHOLD = 200;
             string defaultLang = string.IsNullOrEmpty(chapter.default_language)
-                ? (chapter.supported_languages ?? "english").Split(';').FirstOrDefault() ?? "english"
+                ? (chapter.supported_languages ?? "english").Split(';').FirstOrDefault(s => s != "") ?? "english"
                 : chapter.default_language;
             CSVBank<LanguageBankData> langBank = bank.GetLanguageBank(defaultLang);
             if (langBank == null) return;
@@ -454,19 +458,18 @@ namespace PageTurnEditor.Export
             }
         }
 
-        static void CheckUnusedLanguageEntries(ChapterConfigData chapter, ValidationReport report, BankManager bank)
+        static void CheckUnusedLanguageEntries(ChapterConfigData chapter, HashSet<string> scannedLanguages, ValidationReport report, BankManager bank)
         {
             string defaultLang = string.IsNullOrEmpty(chapter.default_language)
-                ? (chapter.supported_languages ?? "english").Split(';').FirstOrDefault() ?? "english"
+                ? (chapter.supported_languages ?? "english").Split(';').FirstOrDefault(s => s != "") ?? "english"
                 : chapter.default_language;
             CSVBank<LanguageBankData> langBank = bank.GetLanguageBank(defaultLang);
-            if (langBank == null) return;
+            if (langBank == null || !scannedLanguages.Add(defaultLang)) return;
 
             // Collect every text id used by an active element, in any chapter.
             HashSet<string> usedTextIds = new HashSet<string>();
             // Text ids are gathered from every chapter, so a line used anywhere in the project
-            // counts as used. The same unused entry is reported once under each chapter that
-            // shares this default-language bank.
+            // counts as used.
             foreach (FrameData frame in bank.Frames.GetActive())
                 if (!string.IsNullOrEmpty(frame.text_id)) usedTextIds.Add(frame.text_id);
             foreach (DialogueData dialogue in bank.Dialogues.GetActive())
