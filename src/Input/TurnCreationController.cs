@@ -128,10 +128,9 @@ namespace PageTurnEditor.Input
                 committed.Add(first.id);
                 if (PlacementGhost.Instance != null && PlacementGhost.Instance.IsActive)
                 {
-                    var drop = mouseWorld;
                     // The visual rebuild and the showing of the second ghost wait until the drop
                     // animation ends, so the ghost isn't swapped mid-drop.
-                    PlacementGhost.Instance.DropToPosition(drop, () =>
+                    PlacementGhost.Instance.DropToPosition(mouseWorld, () =>
                     {
                         cardManager?.RebuildVisuals();
                         if (secondTurnId != null)
@@ -162,8 +161,7 @@ namespace PageTurnEditor.Input
 
                 if (PlacementGhost.Instance != null && PlacementGhost.Instance.IsActive)
                 {
-                    var drop = mouseWorld;
-                    PlacementGhost.Instance.DropToPosition(drop, () =>
+                    PlacementGhost.Instance.DropToPosition(mouseWorld, () =>
                     {
                         cardManager?.RebuildVisuals();
                         TurnThreadRenderer.Instance?.RebuildThreads();
