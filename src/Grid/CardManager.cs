@@ -9,7 +9,7 @@ namespace PageTurnEditor.Grid
     /// </summary>
     public class CardManager
     {
-        static readonly Vector2 DefaultSize = new Vector2(1f, 0.7f);
+        public static readonly Vector2 DefaultSize = new Vector2(1f, 0.7f);
 
         readonly StoryRegistry registry;
         readonly Dictionary<string, GameObject> cards = new Dictionary<string, GameObject>();

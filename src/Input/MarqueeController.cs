@@ -155,7 +155,7 @@ namespace PageTurnEditor.Input
             foreach (var element in registry.GetAllElements())
             {
                 // Without a CardManager every card is tested with the fixed fallback size.
-                Vector2 size = cardManager?.GetElementSize(element.id) ?? new Vector2(1f, 0.7f);
+                Vector2 size = cardManager?.GetElementSize(element.id) ?? CardManager.DefaultSize;
                 // Width comes from size.y and height from size.x, the same axis swap as the
                 // visual. A default size of (1, 0.7) gives halfW 0.35 and halfH 0.5.
                 float halfW = size.y / 2f;
