@@ -109,12 +109,12 @@ namespace PageTurnEditor.Flow
             {
                 var path = BankManager.Instance?.BasePath;
                 if (string.IsNullOrEmpty(path)) return;
-                string src = System.IO.Path.Combine(path, "element_positions.csv");
-                string dst = System.IO.Path.Combine(path, "element_positions.pre-writer.csv");
+                string src = Path.Combine(path, "element_positions.csv");
+                string dst = Path.Combine(path, "element_positions.pre-writer.csv");
                 // An existing backup is never overwritten, so a repeat run keeps the first
                 // originals.
-                if (System.IO.File.Exists(src) && !System.IO.File.Exists(dst))
-                    System.IO.File.Copy(src, dst);
+                if (File.Exists(src) && !File.Exists(dst))
+                    File.Copy(src, dst);
             }
             catch (Exception e)
             {

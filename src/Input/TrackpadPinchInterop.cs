@@ -66,7 +66,7 @@ namespace PageTurnEditor.Input
                     TrackpadGestures_WasLastScrollPrecise();
                     s_scrollFingerprintAvailable = true;
                 }
-                catch (System.EntryPointNotFoundException)
+                catch (EntryPointNotFoundException)
                 {
                     s_scrollFingerprintAvailable = false;
                     Debug.LogWarning("[TrackpadPinchInterop] The loaded TrackpadGestures bundle predates the scroll fingerprint — a native bundle only reloads on editor RESTART. Quit and reopen Unity. Until then, every scroll is treated as trackpad (two-finger pan works; a mouse wheel will pan too).");
@@ -75,12 +75,12 @@ namespace PageTurnEditor.Input
                 // called into a missing library.
                 Application.quitting += OnQuitting;
             }
-            catch (System.DllNotFoundException)
+            catch (DllNotFoundException)
             {
                 Debug.LogWarning("[TrackpadPinchInterop] Native plugin not found. Falling back to Cmd+scroll zoom.");
                 s_available = false;
             }
-            catch (System.EntryPointNotFoundException ex)
+            catch (EntryPointNotFoundException ex)
             {
                 Debug.LogWarning("[TrackpadPinchInterop] Plugin entry point missing: " + ex.Message + ". Falling back to Cmd+scroll zoom.");
                 s_available = false;
