@@ -201,16 +201,16 @@ namespace PageTurnEditor.Export
             // same as an unknown one.
             bool HasValidGlobal(string id) => !string.IsNullOrEmpty(id) && bank.Globals.Get(id) != null && bank.Globals.Get(id).active;
 
-            void CheckRef(string elementId, string globalId, string kind)
+            void ReportMissingGlobal(string elementId, string globalId, string kind)
             {
                 report.Error("MISSING_GLOBAL_REFERENCE", $"{kind} '{elementId}' references unknown global '{globalId}'.", elementId, chapterId);
             }
 
             foreach (ActionData action in bank.Actions.GetActive().Where(e => BelongsToChapter(e.chapter, chapterId, firstChapterId) && reachable.Contains(e.id)))
             {
-                if (!string.IsNullOrEmpty(action.global) && !HasValidGlobal(action.global)) CheckRef(action.id, action.global, "Action");
+                if (!string.IsNullOrEmpty(action.global) && !HasValidGlobal(action.global)) ReportMissingGlobal(action.id, action.global, "Action");
                 foreach (ActionOperationData op in bank.ActionOperations.GetByParent(action.id))
-                    if (op.active && op.is_global && !string.IsNullOrEmpty(op.value) && !HasValidGlobal(op.value)) CheckRef(action.id, op.value, "ActionOperation");
+                    if (op.active && op.is_global && !string.IsNullOrEmpty(op.value) && !HasValidGlobal(op.value)) ReportMissingGlobal(action.id, op.value, "ActionOperation");
             }
             foreach (EvaluateCaseData ec in bank.EvaluateCases.GetActive().Where(e => BelongsToChapter(e.chapter, chapterId, firstChapterId) && reachable.Contains(e.id)))
             {
@@ -230,7 +230,7 @@ namespace PageTurnEditor.Export
                                 report.Warning("MISSING_KEY_EVENT_TARGET", "This History Check asks about a moment that is no longer in the story, so it is never true.", ec.id, chapterId);
                         }
                         else if (!string.IsNullOrEmpty(cond.global) && !HasValidGlobal(cond.global))
-                            CheckRef(ec.id, cond.global, "EvaluateCondition");
+                            ReportMissingGlobal(ec.id, cond.global, "EvaluateCondition");
                     }
             }
             foreach (ChoiceCaseData cc in bank.ChoiceCases.GetActive().Where(e => BelongsToChapter(e.chapter, chapterId, firstChapterId) && reachable.Contains(e.id)))
@@ -245,19 +245,19 @@ namespace PageTurnEditor.Export
                     }
                     else
                     {
-                        if (!HasValidGlobal(cc.gate_global)) CheckRef(cc.id, cc.gate_global, "ChoiceCase.gate");
+                        if (!HasValidGlobal(cc.gate_global)) ReportMissingGlobal(cc.id, cc.gate_global, "ChoiceCase.gate");
                         // The gate value is a global id only when gate_is_global is set. Otherwise
                         // it is a literal and is not looked up.
-                        if (cc.gate_is_global && !string.IsNullOrEmpty(cc.gate_value) && !HasValidGlobal(cc.gate_value)) CheckRef(cc.id, cc.gate_value, "ChoiceCase.gate");
+                        if (cc.gate_is_global && !string.IsNullOrEmpty(cc.gate_value) && !HasValidGlobal(cc.gate_value)) ReportMissingGlobal(cc.id, cc.gate_value, "ChoiceCase.gate");
                     }
                 }
                 foreach (ChoiceGateConditionData gc in bank.ChoiceGateConditions.GetByParent(cc.id))
-                    if (gc.active && !string.IsNullOrEmpty(gc.global) && !HasValidGlobal(gc.global)) CheckRef(cc.id, gc.global, "ChoiceGateCondition");
+                    if (gc.active && !string.IsNullOrEmpty(gc.global) && !HasValidGlobal(gc.global)) ReportMissingGlobal(cc.id, gc.global, "ChoiceGateCondition");
             }
             foreach (RiskCaseData rc in bank.RiskCases.GetActive().Where(e => BelongsToChapter(e.chapter, chapterId, firstChapterId) && reachable.Contains(e.id)))
             {
-                if (!string.IsNullOrEmpty(rc.mod) && !HasValidGlobal(rc.mod)) CheckRef(rc.id, rc.mod, "RiskCase.mod");
-                if (!string.IsNullOrEmpty(rc.global) && !HasValidGlobal(rc.global)) CheckRef(rc.id, rc.global, "RiskCase.global");
+                if (!string.IsNullOrEmpty(rc.mod) && !HasValidGlobal(rc.mod)) ReportMissingGlobal(rc.id, rc.mod, "RiskCase.mod");
+                if (!string.IsNullOrEmpty(rc.global) && !HasValidGlobal(rc.global)) ReportMissingGlobal(rc.id, rc.global, "RiskCase.global");
             }
         }
 
